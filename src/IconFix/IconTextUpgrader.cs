@@ -106,6 +106,10 @@ namespace IconFix
         private static bool CanProcess(InputField field, PointerEventData e, TextTriggerBounds bounds)
         {
             if (IconFixPlugin.ShiftClickUpgradeIconInText == null || !IconFixPlugin.ShiftClickUpgradeIconInText.Value) return false;
+            // The postfix and the raw hook both get here for one click; only the first goes on, so a
+            // click is handled and logged once, whether it is skipped or not.
+            if (_lastFrame == Time.frameCount) return false;
+            _lastFrame = Time.frameCount;
 
             if (e == null || e.button != PointerEventData.InputButton.Left)
             {
@@ -151,14 +155,10 @@ namespace IconFix
         /// </summary>
         private static int _lastFrame = -1;
 
-        // Logs the outcome and marks this frame as handled, so a second hook for
-        // the same click does nothing.
+        // Logs the outcome.
         private static void Finish(InputField field, TextTriggerBounds bounds, UpgradeResult result, int caret)
         {
             DebugLog($"{result}: caret={caret} bounds(index={bounds.index},iconId={bounds.iconId},type={bounds.type}) field={Describe(field)}");
-            // Set on every outcome, not just Replaced, so the other hook also skips a click that
-            // found nothing.
-            _lastFrame = Time.frameCount;
         }
 
         // ---- entry points ------------------------------------------------
@@ -166,7 +166,7 @@ namespace IconFix
         // For plain UIInputField.
         public static void Handle(InputField field, PointerEventData e, TextTriggerBounds bounds)
         {
-            if (field == null || !CanProcess(field, e, bounds) || _lastFrame == Time.frameCount) return;
+            if (field == null || !CanProcess(field, e, bounds)) return;
 
             int caret = field.caretPosition;
             UpgradeResult result;
@@ -181,7 +181,7 @@ namespace IconFix
         // recalculated.
         public static void HandleSmart(InputField field, PointerEventData e, TextTriggerBounds bounds)
         {
-            if (field == null || !CanProcess(field, e, bounds) || _lastFrame == Time.frameCount) return;
+            if (field == null || !CanProcess(field, e, bounds)) return;
 
             int caret = field.caretPosition;
             UpgradeResult result;
@@ -200,7 +200,7 @@ namespace IconFix
             // Only a marker with a nonzero id has a comment to write back to.
             if (marker == null || marker.marker == null || marker.marker.id == 0) return;
             InputField field = marker.todoInputField;
-            if (field == null || !CanProcess(field, e, bounds) || _lastFrame == Time.frameCount) return;
+            if (field == null || !CanProcess(field, e, bounds)) return;
 
             int caret = field.caretPosition;
             UpgradeResult result;
