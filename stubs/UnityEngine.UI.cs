@@ -9,7 +9,7 @@ namespace UnityEngine.EventSystems
 {
     public class PointerEventData
     {
-        public enum InputButton { Left, Right, Middle }
+        public enum InputButton { Left, Right }
         public InputButton button;
     }
 }
@@ -96,12 +96,13 @@ namespace UnityEngine.UI.Youthcat
         {
             var label = GetComponent<Text>();
             var bounds = new TextTriggerBounds { index = index };
-            foreach (Match m in IconTag.Matches(label.text))
-                if (enableIconHover && index >= m.Index && index < m.Index + m.Length)
-                {
-                    bounds.iconId = LDB.signals.IdOf(m.Groups[1].Value);
-                    bounds.type = bounds.iconId != 0 ? 2 : 0;
-                }
+            if (enableIconHover)
+                foreach (Match m in IconTag.Matches(label.text))
+                    if (index >= m.Index && index < m.Index + m.Length)
+                    {
+                        bounds.iconId = LDB.signals.IdOf(m.Groups[1].Value);
+                        bounds.type = bounds.iconId != 0 ? 2 : 0;
+                    }
             label.RaiseTriggerClick(new PointerEventData { button = button }, bounds);
         }
     }

@@ -149,7 +149,7 @@ namespace UnityEngine
     {
         public Vector2 anchorMin = new Vector2(0.5f, 0.5f), anchorMax = new Vector2(0.5f, 0.5f), pivot = new Vector2(0.5f, 0.5f);
         public Vector2 sizeDelta = new Vector2(100f, 100f), anchoredPosition;
-        public Rect rect => new Rect(-sizeDelta.x * pivot.x, -sizeDelta.y * pivot.y, sizeDelta.x, sizeDelta.y);
+        public Rect rect => new Rect { width = sizeDelta.x, height = sizeDelta.y };
     }
 
     public static class Time
@@ -216,8 +216,7 @@ namespace UnityEngine
 
     public struct Rect
     {
-        public float x, y, width, height;
-        public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
+        public float width, height;
     }
 
     public static class Mathf
@@ -225,7 +224,7 @@ namespace UnityEngine
         public static float Max(float a, float b) => a > b ? a : b;
     }
 
-    public enum TextAnchor { UpperLeft, MiddleLeft }
-    public enum HorizontalWrapMode { Wrap, Overflow }
-    public enum VerticalWrapMode { Truncate, Overflow }
+    public enum TextAnchor { MiddleLeft }
+    public enum HorizontalWrapMode { Overflow }
+    public enum VerticalWrapMode { Overflow }
 }
