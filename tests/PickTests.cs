@@ -63,7 +63,8 @@ namespace IconFix.Tests
             var tips = toggle.GetComponent<UIButton>().tips;
             Assert.Equal("Icon With Name", tips.tipTitle);
             Assert.Contains("\\meik-;", tips.tipText);
-            Assert.True(((RectTransform)toggle).anchoredPosition.x < ((RectTransform)source.transform).anchoredPosition.x);
+            var rt = (RectTransform)toggle;
+            Assert.Equal(70f, rt.anchoredPosition.x + rt.sizeDelta.x * (1f - rt.pivot.x), 3); // 10 left of the source's left edge
 
             Ui.signalTagPicker._OnCreate();
             Assert.Equal(2, source.transform.parent.gameObject.GetComponentsInChildren<UIButton>(true).Length);

@@ -183,11 +183,11 @@ namespace IconFix
             float w = Mathf.Max(48f, LabelStartX + labelW + Gap);
 
             // Left edge of the source in parent space, e.g. x=100, width 40, pivot 0.5 gives 80;
-            // the clone's pivot is then placed at 70.
+            // the clone's right edge is then placed at 70.
             float srcLeft = srcRT.anchoredPosition.x - srcRT.rect.width * srcRT.pivot.x;
 
             myRT.sizeDelta        = new Vector2(w, h);
-            myRT.anchoredPosition = new Vector2(srcLeft - Gap, srcRT.anchoredPosition.y);
+            myRT.anchoredPosition = new Vector2(srcLeft - Gap - w * (1f - myRT.pivot.x), srcRT.anchoredPosition.y);
         }
 
         // 估算 UI 字体（CJK 等宽）宽度，避免依赖不可靠的 Layout().x
