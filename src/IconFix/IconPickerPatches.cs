@@ -31,10 +31,8 @@ namespace IconFix
         {
             // Every picker-return prefix returns false, so the game's own insertion never runs and
             // each prefix must insert the tag itself.
-            var postReturnPrefix = new HarmonyMethod(typeof(IconPickerPatches), nameof(UIInputField_Return_Prefix));
-
             harmony.Patch(AccessTools.Method(typeof(UIInputField), "OnIconSelectSignalPickerReturn"),
-                prefix: postReturnPrefix);
+                prefix: new HarmonyMethod(typeof(IconPickerPatches), nameof(UIInputField_Return_Prefix)));
             harmony.Patch(AccessTools.Method(typeof(UISmartInputField), "OnIconSelectSignalPickerReturn"),
                 prefix: new HarmonyMethod(typeof(IconPickerPatches), nameof(UISmartInputField_Return_Prefix)));
             // UIMarkerDesc.OnTodoIconSelectSignalPickerReturn inserts into todoInputField
