@@ -169,8 +169,7 @@ namespace IconFix
             if (field == null || !CanProcess(field, e, bounds)) return;
 
             int caret = field.caretPosition;
-            UpgradeResult result;
-            string upgraded = UpgradeAtCaret(field.text, caret, out int newCaret, out result);
+            string upgraded = UpgradeAtCaret(field.text, caret, out int newCaret, out UpgradeResult result);
             if (upgraded == null) { Finish(field, bounds, result, caret); return; }
 
             Apply(field, upgraded, newCaret);
@@ -184,8 +183,7 @@ namespace IconFix
             if (field == null || !CanProcess(field, e, bounds)) return;
 
             int caret = field.caretPosition;
-            UpgradeResult result;
-            string upgraded = UpgradeAtCaret(field.text, caret, out int newCaret, out result);
+            string upgraded = UpgradeAtCaret(field.text, caret, out int newCaret, out UpgradeResult result);
             if (upgraded == null) { Finish(field, bounds, result, caret); return; }
 
             Apply(field, upgraded, newCaret);
@@ -203,8 +201,7 @@ namespace IconFix
             if (field == null || !CanProcess(field, e, bounds)) return;
 
             int caret = field.caretPosition;
-            UpgradeResult result;
-            string upgraded = UpgradeAtCaret(field.text, caret, out int newCaret, out result);
+            string upgraded = UpgradeAtCaret(field.text, caret, out int newCaret, out UpgradeResult result);
             if (upgraded == null) { Finish(field, bounds, result, caret); return; }
 
             Apply(field, upgraded, newCaret);
@@ -218,7 +215,7 @@ namespace IconFix
             {
                 // These members are reached by reflection. Any failure is caught and logged so the
                 // text change already made is kept.
-                var markerTr = HarmonyLib.Traverse.Create(marker);
+                var markerTr = Traverse.Create(marker);
                 bool advanced = markerTr.Property("advancedSettingsOpened").GetValue<bool>();
                 AccessTools.Method(typeof(UIMarkerDesc), "AdaptiveWindowRect").Invoke(marker, new object[] { advanced, 0, 0, true });
                 markerTr.Method("HandleTodoInputFieldHeight").GetValue();
