@@ -21,8 +21,8 @@ namespace IconFix
 
         public static string ToggleLabel => L("图标附带名称", "Icon With Name");
         public static string ToggleTipTitle => L("图标附带名称", "Icon With Name");
-public static string ToggleTipText =>
-                L("开启时，点选图标会同时插入名称文本（\\meik-;，图标+名称）；关闭则仅插入图标（\\meik;）。\\n按住 Shift 点击图标可临时取反本选项。\\n在文本框中按住 Shift 点击已插入的纯图标，可原地补上名称（Ctrl+点击为查看详情）。",
+        public static string ToggleTipText =>
+            L("开启时，点选图标会同时插入名称文本（\\meik-;，图标+名称）；关闭则仅插入图标（\\meik;）。\\n按住 Shift 点击图标可临时取反本选项。\\n在文本框中按住 Shift 点击已插入的纯图标，可原地补上名称（Ctrl+点击为查看详情）。",
               "When on, clicking an icon also inserts its name text (\\meik-;, icon + name); when off, only the icon (\\meik;) is inserted.\\nHold Shift while clicking an icon to temporarily invert this option.\\nHold Shift and click a plain icon inside a text field to add its name in place (Ctrl+Click opens the item details).");
     }
 
@@ -58,13 +58,13 @@ public static string ToggleTipText =>
 
                     // Route the text's trigger clicks straight to the icon
                     // upgrader, once per Text component.
-                    Text tt = t.GetComponent<Text>();
-                    if (tt != null && !Hooked.TryGetValue(tt, out _))
+                    Text text = t.GetComponent<Text>();
+                    if (text != null && !Hooked.TryGetValue(text, out _))
                     {
-                        Hooked.Add(tt, null);
+                        Hooked.Add(text, null);
                         // The lambda captures the field found at scan time; the handlers check for
                         // null again when the click arrives.
-                        tt.onTriggerClick += (e, bounds) => RawDispatch(field, e, bounds);
+                        text.onTriggerClick += (e, bounds) => RawDispatch(field, e, bounds);
                     }
                 }
             }
